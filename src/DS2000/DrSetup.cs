@@ -12,7 +12,7 @@ namespace DS2000
             try
             {
                 Process S_Cmd = new Process();
-                S_Cmd.StartInfo.FileName = STTool_Path + "\\" + STTool;
+                S_Cmd.StartInfo.FileName = STTool_Path + "/" + STTool;
                 // /S runs the driver installer silently so the factory line needs no user input.
                 S_Cmd.StartInfo.Arguments = " /S";
                 S_Cmd.StartInfo.CreateNoWindow = true;        //不建立新視窗

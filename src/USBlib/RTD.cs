@@ -19,7 +19,7 @@ namespace USBlib
         }
         public void RTD2142U_Realtek()
         {
-            foreach (string file in Directory.GetFileSystemEntries("RTD2142\\"))
+            foreach (string file in Directory.GetFileSystemEntries("RTD2142/"))
             {
                 // IndexOf > 0 skips a match at position 0; if several entries match, the last one
                 // listed wins.
@@ -28,7 +28,7 @@ namespace USBlib
                     BIN_File_Path = file;
                     // Keeps only the second path segment, the file name under "RTD2142\", because
                     // the tool is given it as an argument relative to its own folder.
-                    BIN_File_Path = BIN_File_Path.Split(new string[] { "\\" }, StringSplitOptions.RemoveEmptyEntries)[1].Trim();
+                    BIN_File_Path = BIN_File_Path.Split(new string[] { "\\", "/" }, StringSplitOptions.RemoveEmptyEntries)[1].Trim();
                 }
             }
         }
@@ -40,16 +40,16 @@ namespace USBlib
             {
                 // The old result file is removed first so a stale result cannot be mistaken for
                 // this run's outcome.
-                if (File.Exists(RTDTool_Path + "\\IspResult.txt")) File.Delete(RTDTool_Path + "\\IspResult.txt");
+                if (File.Exists(RTDTool_Path + "/IspResult.txt")) File.Delete(RTDTool_Path + "/IspResult.txt");
                 Process S_Cmd = new Process();
-                S_Cmd.StartInfo.FileName = RTDTool_Path + "\\ISPTool.exe";
+                S_Cmd.StartInfo.FileName = RTDTool_Path + "/ISPTool.exe";
                 S_Cmd.StartInfo.Arguments = " ISP \"" + BIN_File_Path + "\"";
                 S_Cmd.StartInfo.CreateNoWindow = true;                      //不建立新視窗
                 S_Cmd.Start();
                 S_Cmd.WaitForExit();
                 if (S_Cmd != null) S_Cmd.Close();
                 String ISPResult = string.Empty;
-                using (StreamReader oStreamReader = new StreamReader(RTDTool_Path + "\\IspResult.txt"))
+                using (StreamReader oStreamReader = new StreamReader(RTDTool_Path + "/IspResult.txt"))
                 {
                     ISPResult = oStreamReader.ReadLine().Trim();
                 }
@@ -75,17 +75,17 @@ namespace USBlib
             String ver = null;
             try
             {
-                if (File.Exists(RTDTool_Path + "\\Version.txt")) File.Delete(RTDTool_Path + "\\Version.txt");
+                if (File.Exists(RTDTool_Path + "/Version.txt")) File.Delete(RTDTool_Path + "/Version.txt");
                 Process S_Cmd = new Process();
-                S_Cmd.StartInfo.FileName = RTDTool_Path + "\\ISPTool.exe";
+                S_Cmd.StartInfo.FileName = RTDTool_Path + "/ISPTool.exe";
                 S_Cmd.StartInfo.Arguments = "ReadVersion";
                 S_Cmd.StartInfo.CreateNoWindow = true;                      //不建立新視窗
                 S_Cmd.Start();
                 S_Cmd.WaitForExit();
                 if (S_Cmd != null) S_Cmd.Close();
-                if (File.Exists(RTDTool_Path + "\\Version.txt"))
+                if (File.Exists(RTDTool_Path + "/Version.txt"))
                 {
-                    version_res = File.ReadAllLines(RTDTool_Path + "\\Version.txt", Encoding.Default);
+                    version_res = File.ReadAllLines(RTDTool_Path + "/Version.txt", Encoding.Default);
                     if (version_res[1].Contains("Success"))
                     {
                         // Only the last character of the fourth line is kept, and "0" is prepended

@@ -20,19 +20,19 @@ namespace USBlib
 
         public RTS54XX()
         {
-            foreach (string file in Directory.GetFileSystemEntries("RHC\\"))
+            foreach (string file in Directory.GetFileSystemEntries("RHC/"))
             {
                 if (file.IndexOf("MatterhornRTS5420") > 0)
                 {
                     RTS5420BIN_File_Path = file;
                     // Strips the "RHC\" prefix so only the file name remains; the last matching
                     // entry wins.
-                    RTS5420BIN_File_Path = RTS5420BIN_File_Path.Split(new string[] { "\\" }, StringSplitOptions.RemoveEmptyEntries)[1].Trim();
+                    RTS5420BIN_File_Path = RTS5420BIN_File_Path.Split(new string[] { "\\", "/" }, StringSplitOptions.RemoveEmptyEntries)[1].Trim();
                 }
                 if (file.IndexOf("MatterhornRTS5411") > 0)
                 {
                     RTS5411BIN_File_Path = file;
-                    RTS5411BIN_File_Path = RTS5411BIN_File_Path.Split(new string[] { "\\" }, StringSplitOptions.RemoveEmptyEntries)[1].Trim();
+                    RTS5411BIN_File_Path = RTS5411BIN_File_Path.Split(new string[] { "\\", "/" }, StringSplitOptions.RemoveEmptyEntries)[1].Trim();
                 }
             }
         }
@@ -59,9 +59,9 @@ namespace USBlib
             try
             {
                 // The log is deleted first so the version read below can only come from this run.
-                if (File.Exists(RHCTool_Path + "\\RHCVer.log")) File.Delete(RHCTool_Path + "\\RHCVer.log");
+                if (File.Exists(RHCTool_Path + "/RHCVer.log")) File.Delete(RHCTool_Path + "/RHCVer.log");
                 Process S_Cmd = new Process();
-                S_Cmd.StartInfo.FileName = RHCTool_Path + "\\RHC.exe";
+                S_Cmd.StartInfo.FileName = RHCTool_Path + "/RHC.exe";
                 S_Cmd.StartInfo.Arguments = " -port " + Port_num + " -level " + Port_level + " -showVer ";
                 S_Cmd.StartInfo.WorkingDirectory = RHCTool_Path;
                 S_Cmd.StartInfo.CreateNoWindow = true;
@@ -71,9 +71,9 @@ namespace USBlib
                 S_Cmd.Start();
                 S_Cmd.WaitForExit();
                 if (S_Cmd != null) S_Cmd.Close();
-                if (File.Exists(RHCTool_Path + "\\RHCVer.log"))
+                if (File.Exists(RHCTool_Path + "/RHCVer.log"))
                 {
-                    using (StreamReader oStreamReader = new StreamReader(RHCTool_Path + "\\RHCVer.log"))
+                    using (StreamReader oStreamReader = new StreamReader(RHCTool_Path + "/RHCVer.log"))
                     {
                         while (!oStreamReader.EndOfStream)
                         {
@@ -97,10 +97,10 @@ namespace USBlib
             {
                 // Success is judged only from the log, so the previous log is removed before
                 // flashing.
-                if (File.Exists(RHCTool_Path + "\\RHC.log")) File.Delete(RHCTool_Path + "\\RHC.log");
+                if (File.Exists(RHCTool_Path + "/RHC.log")) File.Delete(RHCTool_Path + "/RHC.log");
                 Process flash_cmd = new Process();
                 flash_cmd.StartInfo.WorkingDirectory = RHCTool_Path;                                        //設定程式執行Working Directory
-                flash_cmd.StartInfo.FileName = RHCTool_Path + "\\RHC.exe";                                  //設定程式執行檔路徑
+                flash_cmd.StartInfo.FileName = RHCTool_Path + "/RHC.exe";                                  //設定程式執行檔路徑
                 flash_cmd.StartInfo.Arguments = " -port " + Port_num + " -level " + Port_level + " -flash \"" + Binfile + "\"";      //設定程式執行參數
                 flash_cmd.StartInfo.CreateNoWindow = true;                                                  //不建立新視窗
                 flash_cmd.StartInfo.UseShellExecute = false;
@@ -113,9 +113,9 @@ namespace USBlib
                 flash_cmd.WaitForExit();
                 if (flash_cmd != null) flash_cmd.Close();
 
-                if (File.Exists(RHCTool_Path + "\\RHC.log"))
+                if (File.Exists(RHCTool_Path + "/RHC.log"))
                 {
-                    using (StreamReader oStreamReader = new StreamReader(RHCTool_Path + "\\RHC.log"))
+                    using (StreamReader oStreamReader = new StreamReader(RHCTool_Path + "/RHC.log"))
                     {
                         while (!oStreamReader.EndOfStream)
                         {
@@ -139,7 +139,7 @@ namespace USBlib
             {
                 // The batch's tool is expected to write RHC.log in the tool folder, which is read
                 // after the shell exits to decide success.
-                if (File.Exists(RHCTool_Path + "\\RHC.log")) File.Delete(RHCTool_Path + "\\RHC.log");
+                if (File.Exists(RHCTool_Path + "/RHC.log")) File.Delete(RHCTool_Path + "/RHC.log");
                 Process myPro = new Process();
                 myPro.StartInfo.FileName = "cmd.exe";
                 myPro.StartInfo.Arguments = "/c C:\\Windows\\System32\\cmd.exe ";
@@ -163,9 +163,9 @@ namespace USBlib
                 myPro.StandardInput.AutoFlush = true;                       //將輸出寫入流
                 myPro.WaitForExit();
                 if (myPro != null) myPro.Close();
-                if (File.Exists(RHCTool_Path + "\\RHC.log"))
+                if (File.Exists(RHCTool_Path + "/RHC.log"))
                 {
-                    using (StreamReader oStreamReader = new StreamReader(RHCTool_Path + "\\RHC.log"))
+                    using (StreamReader oStreamReader = new StreamReader(RHCTool_Path + "/RHC.log"))
                     {
                         while (!oStreamReader.EndOfStream)
                         {

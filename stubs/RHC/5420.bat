@@ -1,0 +1,1 @@
+RHC.exe -port 1 -level 1 -flash "MatterhornRTS5420.bin"

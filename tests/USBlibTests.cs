@@ -1,0 +1,91 @@
+using System;
+using System.IO;
+using USBlib;
+using Xunit;
+
+namespace Tests
+{
+    public class USBlibTests
+    {
+        [Fact]
+        public void J3_Readversion_RTS5420_gives_the_one_hubs_revision_else_nothing_or_several()
+        {
+            using (Rig rig = new Rig())
+            {
+                RTS54XX hubs = new RTS54XX();
+                Assert.Equal("0105", hubs.Readversion_RTS5420());
+                File.Copy(rig.Device("1-1_0BDA_5420"), rig.Device("2-1_0BDA_5420"));
+                Assert.Equal("Find several devices", hubs.Readversion_RTS5420());
+                File.Delete(rig.Device("1-1_0BDA_5420"));
+                File.Delete(rig.Device("2-1_0BDA_5420"));
+                Assert.Equal("", hubs.Readversion_RTS5420());
+            }
+        }
+
+        [Fact]
+        public void J3_List_PID_gives_every_device_of_the_vendor_and_no_other()
+        {
+            using (Rig rig = new Rig())
+            {
+                File.WriteAllText(rig.Device("3-1_046D_C52B"), "1200");
+                string[] pid = new UsingWmi().List_PID(0x0BDA);
+                Array.Sort(pid);
+                Assert.Equal(new[] { "5411", "5420" }, pid);
+            }
+        }
+
+        [Fact]
+        public void J4_Readversion_by_port_and_level()
+        {
+            using (new Rig())
+            {
+                RTS54XX hubs = new RTS54XX();
+                Assert.Equal("0105", hubs.Readversion(1, 1));
+                Assert.Equal("", hubs.Readversion(3, 1));
+            }
+        }
+
+        [Fact]
+        public void J5_Update_flashes_the_hub_with_an_image_that_is_there()
+        {
+            using (new Rig())
+            {
+                RTS54XX hubs = new RTS54XX();
+                Assert.False(hubs.Update(1, 1, "Missing.bin"));
+                Assert.True(hubs.Update(1, 1, "MatterhornRTS5420.bin"));
+                Assert.Equal("0107", hubs.Readversion(1, 1));
+            }
+        }
+
+        [Fact]
+        public void J6_Update_RTS5411_runs_the_kits_batch_file()
+        {
+            using (Rig rig = new Rig())
+            {
+                Assert.True(new RTS54XX().Update_RTS5411());
+                Assert.Equal("0104", File.ReadAllLines(rig.Device("1-2_0BDA_5411"))[0]);
+            }
+        }
+
+        [Fact]
+        public void J7_Update_RTD_flashes_the_attached_RTD2142()
+        {
+            using (Rig rig = new Rig())
+            {
+                Assert.True(new RTD().Update_RTD());
+                Assert.Equal(File.ReadAllText("RTD2142/Matterhorn_RTD2142.bin"), File.ReadAllText(rig.Device("RTD2142")));
+                File.Delete(rig.Device("RTD2142"));
+                Assert.False(new RTD().Update_RTD());
+            }
+        }
+
+        [Fact]
+        public void J8_ReadRTD_Ver()
+        {
+            using (new Rig())
+            {
+                Assert.Equal("03", new RTD().ReadRTD_Ver());
+            }
+        }
+    }
+}
