@@ -68,7 +68,8 @@ namespace Buring
                 String s = new string((char[])((DevBroadcastDeviceinterface)Marshal.PtrToStructure(MES.LParam, typeof(DevBroadcastDeviceinterface))).dbcc_name);
                 // Only the part before the first '{' (the interface class GUID) is matched; if the
                 // name has no '{', IndexOf returns -1 and Substring throws.
-                string myres = s.Substring(0, s.IndexOf('{'));
+                // Mono reads the UTF-16 name byte by byte into the array: its '\0' bytes are dropped.
+                string myres = s.Substring(0, s.IndexOf('{')).Replace("\0", "");
                 if (myres.Contains(stringmatch)) return true;
             }
             return false;
@@ -88,7 +89,7 @@ namespace Buring
             if (devbroadcast.dbch_devicetype == DbtDevtypDeviceinterface)
             {
                 String s = new string((char[])((DevBroadcastDeviceinterface)Marshal.PtrToStructure(MES.LParam, typeof(DevBroadcastDeviceinterface))).dbcc_name);
-                string myres = s.Substring(0, s.IndexOf('{'));
+                string myres = s.Substring(0, s.IndexOf('{')).Replace("\0", "");
                 if (myres.Contains(stringmatch)) return true;
             }
             return false;
