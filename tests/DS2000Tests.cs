@@ -13,6 +13,8 @@ namespace Tests
             {
                 Assert.True(new DrSetup().ST_Driver_Setup());
                 Assert.True(File.Exists(rig.Device("drivers/STDevice.inf")));
+                File.Delete("Win10/dpinst_amd64.exe");
+                Assert.False(new DrSetup().ST_Driver_Setup());
             }
         }
     }

@@ -42,7 +42,7 @@ namespace Tests
             DirectoryInfo folder = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
             while (!Directory.Exists(Path.Combine(folder.FullName, "stubs"))) folder = folder.Parent;
             string stubs = Path.Combine(folder.FullName, "stubs");
-            Environment.SetEnvironmentVariable("PATH", stubs + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
+            Environment.SetEnvironmentVariable("PATH", Path.Combine(stubs, "System32") + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
             return stubs;
         }
     }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading.Tasks;
 using USBlib;
 using Xunit;
 
@@ -54,6 +55,9 @@ namespace Tests
                 Assert.False(hubs.Update(1, 1, "Missing.bin"));
                 Assert.True(hubs.Update(1, 1, "MatterhornRTS5420.bin"));
                 Assert.Equal("0107", hubs.Readversion(1, 1));
+                Talkative_RHC();
+                Task<bool> flash = Task.Run(() => hubs.Update(1, 1, "MatterhornRTS5420.bin"));
+                Assert.True(flash.Wait(30000) && flash.Result);
             }
         }
 
@@ -64,7 +68,17 @@ namespace Tests
             {
                 Assert.True(new RTS54XX().Update_RTS5411());
                 Assert.Equal("0104", File.ReadAllLines(rig.Device("1-2_0BDA_5411"))[0]);
+                Talkative_RHC();
+                Task<bool> flash = Task.Run(() => new RTS54XX().Update_RTS5411());
+                Assert.True(flash.Wait(30000) && flash.Result);
             }
+        }
+
+        // RHC.exe as a tool that writes more than a pipe holds before it does its work.
+        private static void Talkative_RHC()
+        {
+            File.Copy("RHC/RHC.exe", "RHC/RHC.sh");
+            File.WriteAllText("RHC/RHC.exe", "#!/bin/sh\nhead -c 100000 /dev/zero\nexec \"$(dirname \"$0\")/RHC.sh\" \"$@\"\n");
         }
 
         [Fact]

@@ -116,6 +116,7 @@ namespace Buring
             // Flags 0 means windowHandle is a window handle, so arrival and removal come in as
             // WM_DEVICECHANGE messages to that window.
             deviceNotificationHandle = RegisterDeviceNotification(windowHandle, devBroadcastDeviceInterfaceBuffer, 0);
+            Marshal.FreeHGlobal(devBroadcastDeviceInterfaceBuffer);
         }
 
         public static void UnregisterUsbDeviceNotification()

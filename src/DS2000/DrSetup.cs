@@ -21,9 +21,8 @@ namespace DS2000
                 if (S_Cmd != null) S_Cmd.Close();
             }
             catch
-            { }
-            // Always returns true, even if the installer is missing or fails to start, since
-            // exceptions are swallowed.
+            { return false; }
+            // False only when the installer is missing or fails to start.
             return true;
         }
     }

@@ -97,8 +97,8 @@ namespace USBlib
                 }
             }
             catch { }
-            // A failure before the file is read leaves ver null, so the result is just "0".
-            return ("0" + ver);
+            // A failure before the version is read leaves ver null, and "" is returned.
+            return ver == null ? "" : ("0" + ver);
         }
     }
 }

@@ -104,12 +104,14 @@ namespace USBlib
                 flash_cmd.StartInfo.Arguments = " -port " + Port_num + " -level " + Port_level + " -flash \"" + Binfile + "\"";      //設定程式執行參數
                 flash_cmd.StartInfo.CreateNoWindow = true;                                                  //不建立新視窗
                 flash_cmd.StartInfo.UseShellExecute = false;
-                // Output is redirected but never read; a tool writing enough output to fill the
-                // pipe could block before exiting.
+                // Output is redirected and read in the background, so a tool writing more than the
+                // pipe holds cannot block before exiting.
                 flash_cmd.StartInfo.RedirectStandardInput = true;                                           //可能接受來自呼叫程式的輸出資料
                 flash_cmd.StartInfo.RedirectStandardOutput = true;                                          //可能將輸出資訊寫入 StandardOutput資料流
                 flash_cmd.StartInfo.RedirectStandardError = true;                                           //把外部程序的錯誤輸出讀到程式裡來
                 flash_cmd.Start();                                                                          //啟動RHC.exe
+                flash_cmd.BeginOutputReadLine();
+                flash_cmd.BeginErrorReadLine();
                 flash_cmd.WaitForExit();
                 if (flash_cmd != null) flash_cmd.Close();
 
@@ -152,6 +154,8 @@ namespace USBlib
                 myPro.StartInfo.RedirectStandardError = true;   //執行程式掛掉時，也會讀取其error output
                 myPro.StartInfo.CreateNoWindow = true;          //hidden console
                 myPro.Start();
+                myPro.BeginOutputReadLine();
+                myPro.BeginErrorReadLine();
                 // cd /d changes drive as well as folder so the batch file runs from the tool
                 // folder under the current directory.
                 myPro.StandardInput.WriteLine("cd /d \"" + Environment.CurrentDirectory + "\\" + StartPath + "\"");  //StandardInput 資料流寫入
