@@ -25,7 +25,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J1_J2_the_window_shows_the_versions_and_each_hub_arrival()
+        public void The_window_shows_the_versions_and_each_hub_arrival()
         {
             using (new Rig())
             using (Form1 form = new Form1())

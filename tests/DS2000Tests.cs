@@ -7,7 +7,7 @@ namespace Tests
     public class DS2000Tests
     {
         [Fact]
-        public void J9_ST_Driver_Setup_installs_the_kits_driver()
+        public void ST_Driver_Setup_installs_the_kits_driver()
         {
             using (Rig rig = new Rig())
             {

@@ -9,7 +9,7 @@ namespace Tests
     public class USBlibTests
     {
         [Fact]
-        public void J3_Readversion_RTS5420_gives_the_one_hubs_revision_else_nothing_or_several()
+        public void Readversion_RTS5420_gives_the_one_hubs_revision_else_nothing_or_several()
         {
             using (Rig rig = new Rig())
             {
@@ -24,7 +24,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J3_List_PID_gives_every_device_of_the_vendor_and_no_other()
+        public void List_PID_gives_every_device_of_the_vendor_and_no_other()
         {
             using (Rig rig = new Rig())
             {
@@ -36,7 +36,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J4_Readversion_by_port_and_level()
+        public void Readversion_by_port_and_level()
         {
             using (new Rig())
             {
@@ -47,7 +47,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J5_Update_flashes_the_hub_with_an_image_that_is_there()
+        public void Update_flashes_the_hub_with_an_image_that_is_there()
         {
             using (new Rig())
             {
@@ -62,7 +62,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J6_Update_RTS5411_runs_the_kits_batch_file()
+        public void Update_RTS5411_runs_the_kits_batch_file()
         {
             using (Rig rig = new Rig())
             {
@@ -82,7 +82,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J7_Update_RTD_flashes_the_attached_RTD2142()
+        public void Update_RTD_flashes_the_attached_RTD2142()
         {
             using (Rig rig = new Rig())
             {
@@ -94,7 +94,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J8_ReadRTD_Ver()
+        public void ReadRTD_Ver_gives_the_RTD2142s_version()
         {
             using (new Rig())
             {
