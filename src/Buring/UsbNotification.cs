@@ -65,7 +65,7 @@ namespace Buring
             {
                 // The name is read as a fixed 256-char array, so the string also holds whatever
                 // follows the terminator up to that length.
-                String s = new string((char[])((DevBroadcastDeviceinterface)Marshal.PtrToStructure(MES.LParam, typeof(DevBroadcastDeviceinterface))).dbcc_name);
+                String s = new string(((DevBroadcastDeviceinterface)Marshal.PtrToStructure(MES.LParam, typeof(DevBroadcastDeviceinterface))).dbcc_name);
                 // Only the part before the first '{' (the interface class GUID) is matched; if the
                 // name has no '{', IndexOf returns -1 and Substring throws.
                 // Mono reads the UTF-16 name byte by byte into the array: its '\0' bytes are dropped.
@@ -88,7 +88,7 @@ namespace Buring
             DEV_BROADCAST_HDR devbroadcast = (DEV_BROADCAST_HDR)Marshal.PtrToStructure(MES.LParam, typeof(DEV_BROADCAST_HDR));
             if (devbroadcast.dbch_devicetype == DbtDevtypDeviceinterface)
             {
-                String s = new string((char[])((DevBroadcastDeviceinterface)Marshal.PtrToStructure(MES.LParam, typeof(DevBroadcastDeviceinterface))).dbcc_name);
+                String s = new string(((DevBroadcastDeviceinterface)Marshal.PtrToStructure(MES.LParam, typeof(DevBroadcastDeviceinterface))).dbcc_name);
                 string myres = s.Substring(0, s.IndexOf('{')).Replace("\0", "");
                 if (myres.Contains(stringmatch)) return true;
             }
