@@ -55,7 +55,7 @@ namespace USBlib
                 }
                 // Success is any first line containing "0x0"; a missing or empty result file
                 // throws and is swallowed, leaving false.
-                FlashRes = (ISPResult.Contains("0x0") ? true : false);
+                FlashRes = ISPResult.Contains("0x0");
             }
             catch
             {
@@ -64,8 +64,7 @@ namespace USBlib
         }
         public string ReadRTD_Ver()
         {
-            String ver= this.RTD_Readversion();
-            return ver;
+            return this.RTD_Readversion();
         }
         public string RTD_Readversion()
         {

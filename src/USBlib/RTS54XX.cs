@@ -190,13 +190,11 @@ namespace USBlib
         }
         public bool Update_RTS5420()
         {
-            string StartPath = RHCTool_Path;                            //the batch file
-            return RunAsCmd(StartPath, RHC5420Bat);
+            return RunAsCmd(RHCTool_Path, RHC5420Bat);
         }
         public bool Update_RTS5411()
         {
-            string StartPath = RHCTool_Path;                            //the batch file
-            return RunAsCmd(StartPath, RHC5411Bat);
+            return RunAsCmd(RHCTool_Path, RHC5411Bat);
         }
         public string Readversion_RTS5420()
         {
